@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace MMORPG.Game
+{
+    [RequireComponent(typeof(Collider2D))]
+    public class MapCollider : MonoBehaviour
+    {
+    }
+}
