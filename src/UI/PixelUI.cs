@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace MMORPG.UI
@@ -130,6 +132,83 @@ namespace MMORPG.UI
             bgImg.color = BgNeutral;
             bgImg.raycastTarget = true; // recebe drag sem perder hit-testing do frame
             bg.transform.SetSiblingIndex(0);
+        }
+
+        /// Posiciona um RectTransform (âncoras, pivô, posição e tamanho) num passo só.
+        public static RectTransform Place(GameObject go, Vector2 anchorMin, Vector2 anchorMax, Vector2 pivot, Vector2 pos, Vector2 size)
+        {
+            var rt = go.GetComponent<RectTransform>();
+            rt.anchorMin = anchorMin;
+            rt.anchorMax = anchorMax;
+            rt.pivot = pivot;
+            rt.sizeDelta = size;
+            rt.anchoredPosition = pos;
+            return rt;
+        }
+
+        /// Texto TMP filho de parent, esticado no pai (reposicione com Place se precisar).
+        public static TextMeshProUGUI Text(Transform parent, string name, string text, float fontSize, TextAlignmentOptions align)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent, false);
+            var rt = go.GetComponent<RectTransform>();
+            rt.anchorMin = Vector2.zero;
+            rt.anchorMax = Vector2.one;
+            rt.offsetMin = rt.offsetMax = Vector2.zero;
+            var t = go.AddComponent<TextMeshProUGUI>();
+            t.text = text;
+            t.fontSize = fontSize;
+            t.alignment = align;
+            t.color = Color.white;
+            t.raycastTarget = false;
+            return t;
+        }
+
+        /// Botão ✕ no canto superior direito da janela (mesmo visual do StatsPanelUI).
+        public static Button CloseButton(GameObject window, UnityAction onClick)
+        {
+            var closeObj = new GameObject("CloseBtn", typeof(RectTransform), typeof(Image), typeof(Button));
+            closeObj.transform.SetParent(window.transform, false);
+            Place(closeObj, Vector2.one, Vector2.one, Vector2.one, new Vector2(-6, -6), new Vector2(26, 26));
+            closeObj.GetComponent<Image>().color = new Color(0.70f, 0.20f, 0.20f, 0.9f);
+            Text(closeObj.transform, "X", "✕", 14, TextAlignmentOptions.Center);
+            var btn = closeObj.GetComponent<Button>();
+            btn.onClick.AddListener(onClick);
+            return btn;
+        }
+
+        /// Slot de item (fundo + ícone + quantidade) no canto superior esquerdo de parent, como os do InventoryUI.
+        public static GameObject ItemSlot(Transform parent, string name, Vector2 pos, float size, out Image icon, out TMP_Text qty)
+        {
+            var slot = new GameObject(name, typeof(RectTransform), typeof(Image));
+            slot.transform.SetParent(parent, false);
+            Place(slot, new Vector2(0, 1), new Vector2(0, 1), new Vector2(0, 1), pos, new Vector2(size, size));
+            slot.GetComponent<Image>().color = new Color(0f, 0f, 0f, 0.4f);
+
+            var iconGo = new GameObject("Icon", typeof(RectTransform), typeof(Image));
+            iconGo.transform.SetParent(slot.transform, false);
+            var iRt = iconGo.GetComponent<RectTransform>();
+            iRt.anchorMin = Vector2.zero;
+            iRt.anchorMax = Vector2.one;
+            iRt.offsetMin = new Vector2(6, 6);
+            iRt.offsetMax = new Vector2(-6, -6);
+            icon = iconGo.GetComponent<Image>();
+            icon.color = new Color(1, 1, 1, 0f);
+            icon.raycastTarget = false;
+
+            qty = Text(slot.transform, "Qty", "", 14, TextAlignmentOptions.BottomRight);
+            qty.fontStyle = FontStyles.Bold;
+            return slot;
+        }
+
+        /// Mostra um item (ou nada) num slot criado por ItemSlot.
+        public static void ShowItem(Image icon, TMP_Text qty, uint itemId, uint count)
+        {
+            bool filled = count > 0;
+            var sprite = filled ? ItemInfo.IconOf(itemId) : null;
+            icon.sprite = sprite;
+            icon.color = !filled ? new Color(1, 1, 1, 0f) : sprite != null ? Color.white : ItemInfo.ColorOf(itemId);
+            qty.text = count > 1 ? count.ToString() : "";
         }
 
         // ---------- Enums ----------
