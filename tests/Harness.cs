@@ -94,10 +94,10 @@ namespace MMORPG.Tests
                 .GetValue(GameManager.Instance)).Values;
 
         /// <summary>Types the server, name and password on the Login screen, clicks Entrar and waits for the world and the HUD.</summary>
-        public static void LogIn(string name, string password = "pw")
+        public static void LogIn(string name, string password = "pw", int port = 0)
         {
             Player.Start("Login");
-            Do($"type ServerField 127.0.0.1:{ServerFixture.Port}", $"type UsernameField {name}", $"type PasswordField {password}", "click LoginButton");
+            Do($"type ServerField 127.0.0.1:{(port == 0 ? ServerFixture.Port : port)}", $"type UsernameField {name}", $"type PasswordField {password}", "click LoginButton");
             Until(() => Self != null && Text("HPText") is string hp && hp.StartsWith("HP") && Text("STText") != "", "the game scene");
         }
 
