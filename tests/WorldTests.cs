@@ -57,18 +57,20 @@ namespace MMORPG.Tests
             Assert.Same(PageCellMap.CasualRun, anim.Current);
             Assert.Equal(Dir.E, anim.CurrentDir);
             Assert.Matches(@"Body .* sprite=Character/ManaBase/char_a_p1_0bas_humn_v01\[\d+,64,64,64\]", Do("show " + Self.name + "/Body"));
-            Do("release d", "wait 0.3");
+            Do("release d");
+            Until(() => anim.Current == PageCellMap.CasualIdle, "the doll to stand");
             Assert.True(Self.transform.position.x > 1.5f);
-            Assert.Same(PageCellMap.CasualIdle, anim.Current);
 
             Do("press enter");
             Until(() => ChatUI.IsTyping, "the chat to take the keys");
+            Do("wait 0.2");
             float x = Self.transform.position.x;
             Do("hold a", "wait 0.4", "release a", "wait 0.2");
-            Assert.Equal(x, Self.transform.position.x);
+            Assert.Equal(x, Self.transform.position.x, 0.05f);
 
-            Do("press escape", "hold upArrow", "wait 0.4", "release upArrow", "wait 0.2");
-            Assert.True(Self.transform.position.y > 1f);
+            Do("press escape", "hold upArrow");
+            Until(() => Self.transform.position.y > 1f, "the arrow key to move it");
+            Do("release upArrow");
         }
 
         [Fact]

@@ -61,10 +61,11 @@ namespace MMORPG.UI
             Vector2 pivot  = _window.pivot;
             Vector2 canvas = _canvasRt.rect.size;
 
-            // Posição esquerda-inferior no canvas root.
+            // Posição esquerda-inferior no canvas root (anchoredPosition conta a partir da âncora).
+            Vector2 anchor = _parent.rect.min + Vector2.Scale(_parent.rect.size, _window.anchorMin);
             Vector3 worldBL = _parent.TransformPoint(new Vector3(
-                pos.x - pivot.x * window.x,
-                pos.y - pivot.y * window.y, 0));
+                anchor.x + pos.x - pivot.x * window.x,
+                anchor.y + pos.y - pivot.y * window.y, 0));
             Vector2 localBL = (Vector2)_canvasRt.InverseTransformPoint(worldBL);
 
             const float margin = 60f;

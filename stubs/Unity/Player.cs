@@ -59,6 +59,7 @@ public static class Player
         try
         {
             Start(firstScene);
+            Engine.RunFrame(); // Start() of the scene runs before the first command, as in Unity
             var lines = new BlockingCollection<string>();
             new Thread(() =>
             {
@@ -204,17 +205,18 @@ public static class Player
         return go;
     }
 
-    /// <summary>The first active object (depth first, scene then DontDestroyOnLoad) whose path of names ends with the given one.</summary>
+    /// <summary>The first active object (depth first, scene then DontDestroyOnLoad) named as the path's last name,
+    /// with the path's other names among its parents in that order (`InventoryUI/Slot_3` skips InventoryWindow/Grid).</summary>
     public static GameObject Find(string path)
     {
         var want = (path ?? "").Trim('/').Split('/');
         var chain = new List<string>();
         bool EndsWithWanted()
         {
-            int off = chain.Count - want.Length;
-            if (off < 0) return false;
-            for (int i = 0; i < want.Length; i++) if (chain[off + i] != want[i]) return false;
-            return true;
+            if (chain[^1] != want[^1]) return false;
+            int k = want.Length - 2;
+            for (int i = chain.Count - 2; i >= 0 && k >= 0; i--) if (chain[i] == want[k]) k--;
+            return k < 0;
         }
         GameObject Walk(GameObject g)
         {
