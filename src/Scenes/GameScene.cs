@@ -35,7 +35,6 @@ namespace MMORPG.Scenes
 
             var hud = Canvas("HUD");
             var h = hud.transform;
-            Fill(h, "TooltipUI").AddComponent<TooltipUI>();
             Fill(h, "QuickSlotsUI").AddComponent<QuickSlotsUI>();
             BuildBars(h);
             BuildChat(h);
@@ -55,6 +54,7 @@ namespace MMORPG.Scenes
             SceneData.Set(minimap, "selfMarker", selfMarker.GetComponent<RectTransform>());
 
             Fill(h, "ShopUI").AddComponent<ShopUI>();
+            Fill(h, "TooltipUI").AddComponent<TooltipUI>(); // por cima das janelas
 
             Activate(cam, vcam, events, gm, input, safe, hud);
         }
