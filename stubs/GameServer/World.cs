@@ -28,7 +28,7 @@ namespace MMORPG.GameServer
         public Character C => Account.Char;
         public Vector2 Move, LookAt;
         public uint Buttons;
-        public bool Downed;
+        public bool Downed, DownedSend;  // DownedSend: a DownedUpdate is due after this tick's snapshot
         public double DownedUntil, NextAttackAt, NextStaminaSendAt;
         public int Dhp, StaminaSent;
         public override int? Hp => C.Hp;
@@ -158,6 +158,7 @@ namespace MMORPG.GameServer
                     if (now >= _respawns[i].At) { SpawnEnemy(_respawns[i].Kind); _respawns.RemoveAt(i); }
 
                 foreach (var s in _online) SendSnapshot(s);
+                foreach (var p in Players) if (p.DownedSend) { p.DownedSend = false; SendDowned(p); }
             }
         }
 
@@ -232,7 +233,7 @@ namespace MMORPG.GameServer
             foreach (var p in Players)
             {
                 float d = Vector2.Distance(p.Pos, e.Pos);
-                if (!p.Downed && p.C.Hp > 0 && !InSafeZone(p.Pos) && d <= best) { best = d; target = p; }
+                if (!InSafeZone(p.Pos) && d <= best) { best = d; target = p; }   // downed ones too: their hits drain dhp
             }
 
             Vector2 dir = Vector2.Zero;
@@ -342,7 +343,7 @@ namespace MMORPG.GameServer
             if (p.Downed)
             {
                 p.Dhp = Math.Max(0, p.Dhp - damage);
-                SendDowned(p);
+                p.DownedSend = true;
                 return;
             }
             p.C.Hp = Math.Max(0, p.C.Hp - damage);
@@ -350,7 +351,7 @@ namespace MMORPG.GameServer
             p.Downed = true;
             p.DownedUntil = Now + DownedSeconds;
             p.Dhp = DownedHp;
-            SendDowned(p);
+            p.DownedSend = true;   // after the snapshot that shows hp 0 (the client's hurt), so it lies down last
         }
 
         // --- outgoing ---
