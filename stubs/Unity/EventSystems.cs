@@ -23,7 +23,6 @@ public class BaseEventData
 {
     public BaseEventData(EventSystem eventSystem) { }
     public bool used { get; private set; }
-    public void Use() => used = true;
 }
 
 public class PointerEventData : BaseEventData
@@ -41,7 +40,6 @@ public class PointerEventData : BaseEventData
     public GameObject pointerDrag { get; set; }
     /// <summary>Overlay canvases: no camera.</summary>
     public Camera pressEventCamera => null;
-    public Camera enterEventCamera => null;
 }
 
 /// <summary>EventSystem.current is the enabled one. The pointer is over UI after a click/hover/drag/type on a UI object, until `mouse` or `hover` moves it off.</summary>
@@ -50,8 +48,6 @@ public class EventSystem : UIBehaviour
     static readonly List<EventSystem> _systems = new List<EventSystem>();
     public static EventSystem current => _systems.Find(s => s.isActiveAndEnabled);
     public int pixelDragThreshold { get; set; } = 10;
-    public GameObject currentSelectedGameObject => Player.Selected;
-    public void SetSelectedGameObject(GameObject selected) => Player.Select(selected);
     public bool IsPointerOverGameObject() => Player.PointerOverUI;
     public bool IsPointerOverGameObject(int pointerId) => Player.PointerOverUI;
     void OnEnable() { if (!_systems.Contains(this)) _systems.Add(this); }

@@ -127,12 +127,10 @@ public struct Color : IEquatable<Color>
     public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
     public Color(float r, float g, float b) : this(r, g, b, 1f) { }
     public static Color white => new Color(1, 1, 1, 1);
-    public static Color black => new Color(0, 0, 0, 1);
     public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1);
     public static Color red => new Color(1, 0, 0, 1);
     public static Color yellow => new Color(1, 0.921568632f, 0.0156862754f, 1);
     public static Color cyan => new Color(0, 1, 1, 1);
-    public static Color clear => new Color(0, 0, 0, 0);
     /// <summary>Approximate, as Unity's.</summary>
     public static bool operator ==(Color x, Color y) => (x.r - y.r) * (x.r - y.r) + (x.g - y.g) * (x.g - y.g) + (x.b - y.b) * (x.b - y.b) + (x.a - y.a) * (x.a - y.a) < 1e-10f;
     public static bool operator !=(Color x, Color y) => !(x == y);

@@ -15,7 +15,6 @@ public class Object
     string _name = "";
 
     public virtual string name { get => _name; set => _name = value ?? ""; }
-    public int GetInstanceID() => _id;
     internal Object ShallowCopy() { var c = (Object)MemberwiseClone(); c._id = Interlocked.Increment(ref _nextId); return c; }
 
     // A destroyed object compares equal to null and is false, as in Unity.
@@ -147,8 +146,6 @@ public class Behaviour : Component
 public class MonoBehaviour : Behaviour
 {
     public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
-    public void StopCoroutine(Coroutine routine) { if (routine != null && routine._owner == (object)this) routine._done = true; }
-    public void StopAllCoroutines() => Engine.StopCoroutines(this);
 }
 
 public class ScriptableObject : Object

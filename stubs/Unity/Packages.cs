@@ -18,7 +18,6 @@ namespace Unity.Cinemachine
     public class CinemachineCamera : MonoBehaviour
     {
         public Transform Follow;
-        public Transform LookAt;
 
         void LateUpdate()
         {

@@ -50,7 +50,6 @@ public sealed class SpriteRenderer : Renderer
     public Sprite sprite { get; set; }
     public Color color { get; set; } = Color.white;
     public bool flipX { get; set; }
-    public bool flipY { get; set; }
 }
 
 public sealed class MeshRenderer : Renderer { }
@@ -82,18 +81,9 @@ public static class Gizmos
     public static void DrawWireCube(Vector3 center, Vector3 size) { }
 }
 
-public class Collider2D : Behaviour { public bool isTrigger { get; set; } }
+public class Collider2D : Behaviour { }
 
 public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-
-[Serializable]
-public class RectOffset
-{
-    public int left, right, top, bottom;
-    public RectOffset() { }
-    public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
-}
 
 /// <summary>A root screen-space canvas is the screen (1280×720, world space = screen pixels).</summary>
 [RequireComponent(typeof(RectTransform))]

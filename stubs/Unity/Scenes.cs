@@ -10,7 +10,6 @@ public struct Scene
     public string name => _s?.name;
     public bool isLoaded => _s != null && _s.loaded;
     public int buildIndex => _s?.buildIndex ?? -1;
-    public bool IsValid() => _s != null;
 }
 
 public static class SceneManager
@@ -19,5 +18,4 @@ public static class SceneManager
     public static void Register(string name, Action build) => Engine.RegisterScene(name, build);
     /// <summary>At the end of the frame the loaded scene's objects (not DontDestroyOnLoad ones) are destroyed, then the scene is built.</summary>
     public static void LoadScene(string sceneName) => Engine.RequestLoad(sceneName);
-    public static Scene GetActiveScene() => new Scene(Engine.ActiveScene);
 }

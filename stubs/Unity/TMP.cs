@@ -13,20 +13,16 @@ public enum TextAlignmentOptions
     BottomLeft = 1025, Bottom = 1026, BottomRight = 1028, MidlineLeft = 4097, Midline = 4098, MidlineRight = 4100
 }
 [Flags] public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32, Strikethrough = 64 }
-public enum TextOverflowModes { Overflow, Ellipsis, Masking, Truncate }
 
 public abstract class TMP_Text : MaskableGraphic
 {
     static readonly Regex Tags = new Regex(@"</?[a-zA-Z#][^<>]*>");
     string _text = "";
     public string text { get => _text; set => _text = value ?? ""; }
-    public void SetText(string sourceText) => text = sourceText;
     public float fontSize { get; set; } = 36f;
     public FontStyles fontStyle { get; set; }
     public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
     public bool richText { get; set; } = true;
-    public bool enableWordWrapping { get; set; } = true;
-    public TextOverflowModes overflowMode { get; set; }
     /// <summary>The text as it shows: rich-text tags removed when richText is on.</summary>
     public string GetParsedText() => richText ? Tags.Replace(_text, "") : _text;
 }

@@ -73,11 +73,8 @@ public sealed class Tilemap : Behaviour
     }
     public TileBase GetTile(Vector3Int position) => _cells.TryGetValue(position, out var c) ? c.tile : null;
     public T GetTile<T>(Vector3Int position) where T : TileBase => GetTile(position) as T;
-    public bool HasTile(Vector3Int position) => _cells.ContainsKey(position);
     public Sprite GetSprite(Vector3Int position) => _cells.TryGetValue(position, out var c) ? c.data.sprite : null;
-    public Color GetColor(Vector3Int position) => _cells.TryGetValue(position, out var c) ? c.data.color : Color.white;
     public TileFlags GetTileFlags(Vector3Int position) => _cells.TryGetValue(position, out var c) ? c.data.flags : TileFlags.None;
-    public Tile.ColliderType GetColliderType(Vector3Int position) => _cells.TryGetValue(position, out var c) ? c.data.colliderType : Tile.ColliderType.None;
 
     /// <summary>Asks the cell's tile for its TileData and keeps it.</summary>
     public void RefreshTile(Vector3Int position)
@@ -87,5 +84,4 @@ public sealed class Tilemap : Behaviour
         c.tile.GetTileData(position, View, ref data);
         c.data = data;
     }
-    public void RefreshAllTiles() { foreach (var p in new List<Vector3Int>(_cells.Keys)) RefreshTile(p); }
 }

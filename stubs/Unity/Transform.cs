@@ -16,7 +16,6 @@ public class Transform : Component
     internal virtual Vector3 LocalPos { get => _localPosition; set => _localPosition = value; }
 
     public Vector3 localPosition { get => LocalPos; set => LocalPos = value; }
-    public Quaternion localRotation { get => _localRotation; set => _localRotation = value; }
     public Vector3 localScale { get => _localScale; set => _localScale = value; }
     public Vector3 position
     {
@@ -47,14 +46,12 @@ public class Transform : Component
     public Transform root { get { var t = this; while (t._parent != null) t = t._parent; return t; } }
     public int childCount => _children.Count;
     public Transform GetChild(int index) => _children[index];
-    public int GetSiblingIndex() => _parent != null ? _parent._children.IndexOf(this) : Engine.RootIndex(_go);
     public void SetSiblingIndex(int index)
     {
         if (_parent == null) { Engine.SetRootIndex(_go, index); return; }
         _parent._children.Remove(this);
         _parent._children.Insert(Mathf.Clamp(index, 0, _parent._children.Count), this);
     }
-    public void SetAsFirstSibling() => SetSiblingIndex(0);
     public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
     public void SetParent(Transform p) => SetParent(p, true);

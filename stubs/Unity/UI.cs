@@ -20,16 +20,13 @@ public class Image : MaskableGraphic
     public enum Type { Simple, Sliced, Tiled, Filled }
     public Sprite sprite { get; set; }
     public Type type { get; set; }
-    public float fillAmount { get; set; } = 1f;
     public float pixelsPerUnitMultiplier { get; set; } = 1f;
-    public bool preserveAspect { get; set; }
 }
 
 [RequireComponent(typeof(RectTransform))]
 public class Selectable : UIBehaviour
 {
     public bool interactable { get; set; } = true;
-    public Graphic targetGraphic { get; set; }
 
     /// <summary>Interactable, and no enabled CanvasGroup above says otherwise.</summary>
     public bool IsInteractable()
@@ -56,11 +53,9 @@ public class Toggle : Selectable, IPointerClickHandler
 {
     [Serializable] public class ToggleEvent : UnityEvent<bool> { }
     public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-    public Graphic graphic { get; set; }
     bool _isOn;
     /// <summary>Setting it raises onValueChanged when it changes.</summary>
     public bool isOn { get => _isOn; set { if (_isOn == value) return; _isOn = value; onValueChanged.Invoke(value); } }
-    public void SetIsOnWithoutNotify(bool value) => _isOn = value;
     public void OnPointerClick(PointerEventData eventData)
     {
         if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable()) isOn = !isOn;
@@ -101,19 +96,15 @@ public class Slider : Selectable
 public class ScrollRect : UIBehaviour
 {
     public RectTransform content { get; set; }
-    public RectTransform viewport { get; set; }
     public bool horizontal { get; set; } = true;
     public bool vertical { get; set; } = true;
     public float verticalNormalizedPosition { get; set; } = 1f;
-    public float horizontalNormalizedPosition { get; set; }
 }
 
 // ----- layout: the settings only (nothing is laid out) -----
 [RequireComponent(typeof(RectTransform))]
 public abstract class LayoutGroup : UIBehaviour
 {
-    public RectOffset padding { get; set; } = new RectOffset();
-    public TextAnchor childAlignment { get; set; }
 }
 public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
 {
@@ -124,9 +115,3 @@ public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     public bool childControlHeight { get; set; } = true;
 }
 public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-public class GridLayoutGroup : LayoutGroup
-{
-    public Vector2 cellSize { get; set; } = new Vector2(100, 100);
-    public Vector2 spacing { get; set; }
-}
