@@ -19,6 +19,10 @@ namespace MMORPG.Game
         }
         public EntityRenderer FindVaultEntity() => FindNpcEntity(2);
 
+        /// <summary>Jogador local a até distance da entidade (janelas de NPC fecham ao se afastar).</summary>
+        public bool SelfNear(EntityRenderer e, float distance) =>
+            SelfEntity != null && e != null && Vector2.Distance(SelfEntity.transform.position, e.transform.position) <= distance;
+
         private readonly Dictionary<ulong, EntityRenderer> _entities = new();
         private ulong _localPlayerId;
         [SerializeField] private Unity.Cinemachine.CinemachineCamera cinemachineCamera;

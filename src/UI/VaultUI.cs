@@ -52,11 +52,7 @@ namespace MMORPG.UI
             if (kb != null && !ChatUI.IsTyping && kb.escapeKey.wasPressedThisFrame) { Hide(); return; }
             // Fecha quando o jogador se afasta do NPC do cofre.
             var gm = GameManager.Instance;
-            var self = gm != null ? gm.SelfEntity : null;
-            var vault = gm != null ? gm.FindVaultEntity() : null;
-            if (self == null || vault == null
-                || Vector2.Distance(self.transform.position, vault.transform.position) > CloseDistance)
-                Hide();
+            if (gm == null || !gm.SelfNear(gm.FindVaultEntity(), CloseDistance)) Hide();
         }
 
         private void OnMessage(ServerMessage msg)
