@@ -62,9 +62,12 @@ namespace MMORPG.Tests
             ulong id = 0;
             Edit(n, a =>
             {
-                var e = ((List<GS.Entity>)typeof(GS.World).GetField("_entities", Hidden).GetValue(ServerFixture.World)).OfType<GS.Enemy>().OrderBy(x => x.Pos.X).First(x => !x.Dead && x.Type != 2); // archers back away
+                var enemies = ((List<GS.Entity>)typeof(GS.World).GetField("_entities", Hidden).GetValue(ServerFixture.World)).OfType<GS.Enemy>().Where(x => !x.Dead);
+                var e = enemies.OrderBy(x => x.Pos.X).First(x => x.Type != 2); // archers back away
                 e.Life = 1; id = e.Id;
                 a.Online.Player.Pos = e.Pos + new NV(0.4f, 0);
+                foreach (var o in enemies.Where(o => o != e && NV.Distance(o.Pos, e.Pos) < 5)) // the swing takes the nearest
+                    o.Pos = e.Pos + new NV(0, o.Pos.Y < e.Pos.Y ? -5 : 5);
             });
             EntityRenderer dead = null;
             Do(East, Hold);
@@ -229,7 +232,7 @@ namespace MMORPG.Tests
                 Teleport(N, 17, 0, 1);
                 Until(() => G("DownedPanel") != null, "downed", 8);
                 Assert.Equal("DERRUBADO", Text("DownedPanel/Title"));
-                Edit(N, a => Assert.Equal(a.Online.Player.Dhp / 100f, G("DhpBar").GetComponent<Slider>().value, 2));
+                Until(() => { int dhp = 0; Edit(N, a => dhp = a.Online.Player.Dhp); return Mathf.Approximately(dhp / 100f, G("DhpBar").GetComponent<Slider>().value); }, "dhp bar");
                 Assert.Equal(Downed, anim.Current);
                 Assert.Equal(new Color(0.55f, 0.45f, 0.45f, 1f), doll.Tint);
                 string timer = Text("DownedPanel/Timer");
@@ -263,6 +266,7 @@ namespace MMORPG.Tests
         {
             LogIn("cb_doll");
             string Layer(string l) => Do($"show {Self.name}/{l}").Trim();
+            Until(() => Layer("Body").Contains("sprite="), "first frame");
             foreach (var (l, sheet) in new[] { ("Body", "0bas_humn"), ("Outfit", "1out_fstr"), ("Hair", "4har_dap1") })
                 Assert.EndsWith($"sprite=Character/ManaBase/char_a_p1_{sheet}_v01[0,448,64,64]", Layer(l));
             Equip(4, 3);
