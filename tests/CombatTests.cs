@@ -165,6 +165,8 @@ namespace MMORPG.Tests
             hurt = default;
             Until(() => hurt != default, "hit", 8);
             Assert.Contains(Vfx("Blood"), v => Along(v.transform, -hurt));
+            var cut = new SpriteSheetVfx.Config { SheetPath = "Effects/Blood/splatter/spritesheet", FrameW = 32, FrameH = 32, FrameCount = 2, FrameDuration = 1f, PPU = 32f };
+            Assert.Equal(32f, SpriteSheetVfx.Spawn(cut, Vector3.zero).GetComponent<SpriteRenderer>().sprite.rect.width); // same sheet, another cut
             Assert.Equal(Hurt, Anim(Self).Current);
             Assert.Equal(Mathf.Abs(hurt.x) >= Mathf.Abs(hurt.y) ? (hurt.x > 0 ? Dir.E : Dir.W) : (hurt.y > 0 ? Dir.N : Dir.S), Anim(Self).CurrentDir);
             var n = Numbers().Last(t => t.text.StartsWith("-") && t.color.r == 1f && t.color.g < 0.5f);
@@ -252,6 +254,8 @@ namespace MMORPG.Tests
                 });
                 Until(() => Text("DownedPanel/Title") == "PRESSIONE ESPAÇO PARA LEVANTAR", "time up");
                 Assert.True(G("StandButton").GetComponent<Button>().interactable);
+                Do("press enter", "wait 0.1", "press space", "wait 0.3", "press escape", "wait 0.05");
+                Assert.NotNull(G("DownedPanel")); // a space typed in the chat
                 Do(stand, East);
                 Until(() => G("DownedPanel") == null, "stand");
                 Assert.False(anim.Downed);
@@ -275,7 +279,7 @@ namespace MMORPG.Tests
             Teleport("cb_doll", 0, -10);
             var anim = Anim(Self);
             var weapon = SR(Mine("WeaponA"));
-            foreach (var (mouse, dir, order) in new[] { (East, Dir.E, 16), ("mouse 640 100", Dir.S, 8) })
+            foreach (var (mouse, dir, order) in new[] { (East, Dir.E, 16), ("mouse 640 100", Dir.S, 7) })
             {
                 Do(mouse, Hold);
                 Until(() => anim.IsInAction && anim.CurrentDir == dir, "swing");

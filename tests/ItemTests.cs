@@ -128,11 +128,17 @@ namespace MMORPG.Tests
 
             Do("drag VaultUI/Vault_0 InventoryUI/Slot_1");
             Until(() => Qty("InventoryUI/Slot_1") == "3" && Shows("VaultUI/Vault_0/Icon", "color=#FFFFFF00"), "hp potions withdrawn");
+            Do("drag InventoryUI/Slot_5 InventoryUI/Slot_0");
+            Until(() => Qty("InventoryUI/Slot_5") == "100", "the bow in the first slot");
+            Do("drag VaultUI/Vault_1 Equip_Weapon", "wait 0.3"); // from the vault: not equipped
+            Assert.Equal(0u, InventoryUI.Instance.Equipment?.weapon ?? 0);
 
             Do("press escape", "wait 0.05");
             Assert.Null(Player.Find("VaultPanel"));
+            ServerFixture.Edit("items_vault", a => typeof(MMORPG.GameServer.Character).GetField("Vault").SetValue(a.Char, new MMORPG.GameServer.Slot[4]));
             Do("press e");
-            Until(() => Player.Find("VaultPanel") != null, "the vault again");
+            Until(() => Player.Find("VaultPanel") != null, "the vault again, with fewer slots");
+            Assert.Null(Player.Find("VaultUI/Vault_4"));
             Teleport("items_vault", -3, -2);
             Until(() => Player.Find("VaultPanel") == null, "the vault closing when walking away");
         }

@@ -1,6 +1,7 @@
 using System.IO;
 using MMORPG.Network;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using static MMORPG.Tests.Play;
@@ -35,11 +36,15 @@ namespace MMORPG.Tests
         [InlineData("ws://example.org/game", "example.org", 80, false, "/game")]
         [InlineData("wss://example.org", "example.org", 443, true, "")]
         [InlineData("wss://example.org:8443/ws", "example.org", 8443, true, "/ws")]
-        public void ServerField_TakesHostPortSchemeAndPath(string typed, string host, int port, bool tls, string path)
+        public void ServerField_TakesHostPortSchemeAndPath_AndShowsItBackTheSame(string typed, string host, int port, bool tls, string path)
         {
             Player.Start("Login");
             Do("wait 0.05", $"type ServerField {typed}", "type UsernameField x"); // leaving the field applies it
             var net = NetClient.Instance;
+            Assert.Equal((host, port, tls, path), (net.Host, net.Port, net.UseTls, net.Path));
+
+            SceneManager.LoadScene("Login"); // back on the screen the field shows the server; leaving it applies that again
+            Do("wait 0.1", "click ServerField", "click UsernameField");
             Assert.Equal((host, port, tls, path), (net.Host, net.Port, net.UseTls, net.Path));
         }
 
@@ -53,10 +58,11 @@ namespace MMORPG.Tests
             Player.Start("Login");
             var screen = Do("wait 0.05", "show LoginPanel");
             Assert.Contains("UsernameField color=#00000080 input=\"lia\"", screen);
-            Assert.Contains("PasswordField color=#00000080 input=\"**\"", screen);
+            Assert.Contains("PasswordField color=#00000080 input=\"\"", screen); // the password is not kept
+            Assert.DoesNotContain("login.password", File.ReadAllText(System.Environment.GetEnvironmentVariable("PLAYERPREFS_FILE")));
             Assert.Contains("RememberToggle toggle=on", screen);
 
-            Do("toggle RememberToggle", $"type ServerField 127.0.0.1:{ServerFixture.Port}", "click LoginButton");
+            Do("toggle RememberToggle", "type PasswordField pw", $"type ServerField 127.0.0.1:{ServerFixture.Port}", "click LoginButton");
             Until(() => Player.Find("HUD") != null, "the Game scene");
             Assert.False(PlayerPrefs.HasKey("login.username"));
             Assert.DoesNotContain("\"lia\"", File.ReadAllText(System.Environment.GetEnvironmentVariable("PLAYERPREFS_FILE")));

@@ -272,7 +272,7 @@ namespace MMORPG.Game
                 var bgGo = new GameObject("HpBg");
                 bgGo.transform.SetParent(transform, false);
                 bgGo.transform.localPosition = new Vector3(0f, barY, 0f);
-                bgGo.transform.localScale = new Vector3(scale * 1.1f, 0.1f, 1f);
+                bgGo.transform.localScale = new Vector3(1.1f, 0.1f, 1f); // the root already carries the kind scale
                 _hpBg = bgGo.AddComponent<SpriteRenderer>();
                 _hpBg.sprite = _squareSprite;
                 _hpBg.color = new Color(0f, 0f, 0f, 0.6f);

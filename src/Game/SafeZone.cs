@@ -32,12 +32,12 @@ namespace MMORPG.Game
             return false;
         }
 
-        private void OnEnable() { _all.Add(this); }
+        private void OnEnable() { _all.Add(this); BuildVisual(); }
         private void Start()    { BuildVisual(); }
-        private void OnDisable() { _all.Remove(this); if (_visualRoot != null) Destroy(_visualRoot); }
+        private void OnDisable() { _all.Remove(this); if (_visualRoot != null) Destroy(_visualRoot); _visualRoot = null; }
 
         // Semi-transparent overlay + coloured border frame so the zone is
-        // visually obvious in Scene and Game views.  Built at Start() as a
+        // visually obvious in Scene and Game views.  Built on enable (again after a disable) as a
         // child of *this*, with sorting order higher than the tilemap.
         private GameObject _visualRoot;
         private static Sprite _quadSprite;

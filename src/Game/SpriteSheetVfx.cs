@@ -11,7 +11,7 @@ namespace MMORPG.Game
     ///     var go = SpriteSheetVfx.Spawn(cfg, worldPos);
     ///
     /// Spritesheets são criadas em runtime via Sprite.Create com pivot/PPU configuráveis
-    /// pra encaixar em qualquer tamanho desejado. Cache estático por sheet.
+    /// pra encaixar em qualquer tamanho desejado. Cache estático por config.
     /// </summary>
     public class SpriteSheetVfx : MonoBehaviour
     {
@@ -38,8 +38,8 @@ namespace MMORPG.Game
         private int _loopsRemaining = 1;
         private System.Action _onComplete;
 
-        // Cache por SheetPath (evita recriar os sprites)
-        private static readonly Dictionary<string, Sprite[]> _cache = new();
+        // Cache por config (evita recriar os sprites; mesmo sheet com outro recorte é outra entrada)
+        private static readonly Dictionary<Config, Sprite[]> _cache = new();
 
         public static GameObject Spawn(Config cfg, Vector3 pos, int loops = 1, System.Action onComplete = null)
         {
@@ -97,7 +97,7 @@ namespace MMORPG.Game
 
         private static Sprite[] GetFrames(Config cfg)
         {
-            if (_cache.TryGetValue(cfg.SheetPath, out var arr))
+            if (_cache.TryGetValue(cfg, out var arr))
             {
                 return arr;
             }
@@ -105,7 +105,7 @@ namespace MMORPG.Game
             if (tex == null)
             {
                 Debug.LogWarning("[SpriteSheetVfx] sheet não encontrado: " + cfg.SheetPath);
-                _cache[cfg.SheetPath] = null;
+                _cache[cfg] = null;
                 return null;
             }
             var arr2 = new Sprite[cfg.FrameCount];
@@ -117,7 +117,7 @@ namespace MMORPG.Game
                     cfg.Pivot,
                     cfg.PPU);
             }
-            _cache[cfg.SheetPath] = arr2;
+            _cache[cfg] = arr2;
             return arr2;
         }
     }

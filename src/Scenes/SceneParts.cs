@@ -3,6 +3,7 @@ using MMORPG.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem.UI;
 using UnityEngine.UI;
 
 namespace MMORPG.Scenes
@@ -10,7 +11,7 @@ namespace MMORPG.Scenes
     /// <summary>
     /// Peças comuns das cenas montadas em código (o que os .unity guardariam):
     /// raízes inativas até a cena terminar de ser montada (os campos serializados
-    /// são preenchidos antes do Awake), câmera, EventSystem e controles de UI.
+    /// são preenchidos antes do Awake), câmera, EventSystem (com o módulo de input) e controles de UI.
     /// </summary>
     internal static class SceneParts
     {
@@ -39,11 +40,11 @@ namespace MMORPG.Scenes
             return go;
         }
 
-        public static GameObject EventSystemRoot() => Root("EventSystem", typeof(EventSystem));
+        public static GameObject EventSystemRoot() => Root("EventSystem", typeof(EventSystem), typeof(InputSystemUIInputModule));
 
         public static GameObject Canvas(string name)
         {
-            var go = new GameObject(name, typeof(RectTransform), typeof(Canvas));
+            var go = new GameObject(name, typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster));
             go.SetActive(false);
             go.GetComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
             return go;

@@ -50,9 +50,9 @@ namespace MMORPG.UI
             // Tick local do contador pra refresh visual fluido entre updates do servidor.
             _timer = Mathf.Max(0f, _timer - Time.deltaTime);
             Refresh();
-            // Atalho: espaço pra levantar quando acabar o tempo.
+            // Atalho: espaço pra levantar quando acabar o tempo (não enquanto digita no chat).
             var kb = Keyboard.current;
-            if (kb != null && kb.spaceKey.wasPressedThisFrame && _timer <= 0f)
+            if (kb != null && !ChatUI.IsTyping && kb.spaceKey.wasPressedThisFrame && _timer <= 0f)
                 RequestStandUp();
         }
 

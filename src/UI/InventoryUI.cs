@@ -333,7 +333,7 @@ namespace MMORPG.UI
         {
             var drag = InventoryDrag.Current;
             if (drag == null) return;
-            if (drag.isEquipSource) return; // no swap entre equipamentos por drop simples
+            if (drag.isEquipSource || drag.isVaultSource) return; // no swap entre equipamentos por drop simples; do cofre, saca primeiro
             InventoryUI.Instance?.RequestEquip(drag.inventoryIndex, slotName);
         }
 

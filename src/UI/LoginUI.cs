@@ -80,7 +80,8 @@ namespace MMORPG.UI
             if (c == null) return "127.0.0.1:9000";
             bool wasWss = c.UseTls;
             string proto = wasWss ? "wss://" : "";
-            string portPart = (wasWss && c.Port == 443) || (!wasWss && c.Port == 80) ? "" : $":{c.Port}";
+            // Sem prefixo a porta padrão é 9000: ws na 80 precisa mostrar a porta.
+            string portPart = wasWss && c.Port == 443 ? "" : $":{c.Port}";
             return proto + c.Host + portPart + c.Path;
         }
 
@@ -187,7 +188,8 @@ namespace MMORPG.UI
         }
 
         /// <summary>
-        /// Persiste ou apaga credenciais com base no toggle "Lembrar de mim".
+        /// Persiste ou apaga o usuário com base no toggle "Lembrar de mim"
+        /// (a senha não é salva; apaga a que versões antigas gravaram).
         /// Salva só depois de login bem-sucedido — assim typo na senha não
         /// grava lixo no prefs.
         /// </summary>
@@ -197,7 +199,7 @@ namespace MMORPG.UI
             {
                 PlayerPrefs.SetInt(PrefRemember, 1);
                 PlayerPrefs.SetString(PrefUsername, usernameField.text.Trim());
-                PlayerPrefs.SetString(PrefPassword, passwordField.text);
+                PlayerPrefs.DeleteKey(PrefPassword); // senha não fica salva em texto puro
             }
             else
             {

@@ -28,7 +28,7 @@ namespace MMORPG.UI
         {
             if (NetClient.Instance == null) return;
 
-            if (Time.time >= _nextSend)
+            if (Time.time >= _nextSend && _sentAt < 0f) // um ping por vez: Pong não diz a qual responde
             {
                 _nextSend = Time.time + sendIntervalSec;
                 _sentAt = Time.realtimeSinceStartup;
@@ -42,6 +42,7 @@ namespace MMORPG.UI
             if (_sentAt < 0) return;
 
             float rtt = (Time.realtimeSinceStartup - _sentAt) * 1000f;
+            _sentAt = -1f;
             _lastPingMs = Mathf.RoundToInt(rtt);
 
             if (pingText != null)

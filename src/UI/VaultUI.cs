@@ -86,7 +86,7 @@ namespace MMORPG.UI
 
         private void Refresh()
         {
-            for (int i = 0; i < _views.Count; i++)
+            for (int i = 0; i < _slots.Count; i++)
             {
                 var s = _slots[i];
                 PixelUI.ShowItem(_views[i].icon, _views[i].qty, s?.item_id ?? 0, s?.qty ?? 0);
@@ -105,6 +105,7 @@ namespace MMORPG.UI
                 view.qty = qty;
                 _views.Add(view);
             }
+            for (int i = 0; i < _views.Count; i++) _views[i].gameObject.SetActive(i < count); // cofre menor: esconde as sobras
             var rt = _panel.GetComponent<RectTransform>();
             int rows = (count + Columns - 1) / Columns;
             rt.sizeDelta = new Vector2(32f + Columns * (SlotSize + 6f), 60f + rows * (SlotSize + 6f));

@@ -202,7 +202,20 @@ public static class Player
     {
         var go = Find(path);
         if (go == null) Debug.LogWarning($"{cmd}: no active object matches '{path}'");
+        else if (go.transform is RectTransform && !Raycastable(go))
+        {
+            Debug.LogWarning($"{cmd}: '{path}' gets no pointer events (needs an EventSystem with an input module and a GraphicRaycaster on its Canvas)");
+            return null;
+        }
         return go;
+    }
+
+    /// <summary>As in Unity, the pointer reaches UI only through the EventSystem's input module and its canvas's GraphicRaycaster.</summary>
+    static bool Raycastable(GameObject go)
+    {
+        var module = EventSystem.current?.GetComponent<BaseInputModule>();
+        var raycaster = go.GetComponentInParent<Canvas>()?.GetComponent<GraphicRaycaster>();
+        return module != null && module.isActiveAndEnabled && raycaster != null && raycaster.isActiveAndEnabled;
     }
 
     /// <summary>The first active object (depth first, scene then DontDestroyOnLoad) named as the path's last name,

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.UI: Graphic, Image, Button, Toggle, Slider, ScrollRect, layout groups): plain, no rendering, no layout.
+// Stand-in for the Unity engine (UnityEngine.UI: Graphic, Image, Button, Toggle, Slider, ScrollRect, layout groups, GraphicRaycaster): plain, no rendering, no layout.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -14,6 +14,9 @@ public abstract class Graphic : UIBehaviour
 }
 
 public abstract class MaskableGraphic : Graphic { }
+
+/// <summary>On a Canvas: lets the pointer reach that canvas's UI (Player checks for it).</summary>
+public class GraphicRaycaster : BaseRaycaster { }
 
 public class Image : MaskableGraphic
 {

@@ -33,7 +33,7 @@ namespace MMORPG.Game.Animation
         private SpriteRenderer _weaponB;
 
         // Weapon sorting orders: "behind" sits under the body layer, "front" draws over every other layer.
-        private const int OrderWeaponBehind = 8;
+        private const int OrderWeaponBehind = 7;   // WeaponB (+1) stays under the body (9) too
         private const int OrderWeaponFront = 16;
 
         private static readonly Dictionary<string, Sprite[]> SheetCache = new Dictionary<string, Sprite[]>();
@@ -222,6 +222,7 @@ namespace MMORPG.Game.Animation
             var sr = go.AddComponent<SpriteRenderer>();
             sr.sortingLayerName = "Entities";
             sr.sortingOrder = sortingOrder;
+            sr.color = _tint; // Tint may be set before Init
             return sr;
         }
     }
