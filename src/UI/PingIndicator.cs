@@ -16,6 +16,7 @@ namespace MMORPG.UI
 
         private void OnEnable()
         {
+            _sentAt = -1f; // Pong que chegou desligado não trava os próximos pings
             if (NetClient.Instance != null) NetClient.Instance.OnMessage += OnMessage;
         }
 
