@@ -202,7 +202,7 @@ public static class Player
     {
         var go = Find(path);
         if (go == null) Debug.LogWarning($"{cmd}: no active object matches '{path}'");
-        else if (go.transform is RectTransform && !Raycastable(go))
+        else if (cmd != "show" && go.transform is RectTransform && !Raycastable(go))
         {
             Debug.LogWarning($"{cmd}: '{path}' gets no pointer events (needs an EventSystem with an input module and a GraphicRaycaster on its Canvas)");
             return null;
