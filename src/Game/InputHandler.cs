@@ -1,4 +1,3 @@
-using System;
 using Cysharp.Threading.Tasks;
 using MMORPG.Game.Animation;
 using MMORPG.Network;

@@ -1,7 +1,3 @@
-using UnityEngine;
-using UnityEngine.Tilemaps;
-using UnityEngine.SceneManagement;
-
 namespace MMORPG.Game
 {
     public enum MapMarkerKind

@@ -1,11 +1,3 @@
-using Cysharp.Threading.Tasks;
-using UnityEngine;
-using UnityEngine.InputSystem;
-using UnityEngine.SceneManagement;
-using UnityEngine.Tilemaps;
-using UnityEngine.Events;
-using Newtonsoft.Json;
-
 namespace MMORPG.Network
 {
     // Input button bit flags.

@@ -7,7 +7,6 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine;
 

@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine (UnityEngine Camera, Renderer, SpriteRenderer, SortingLayer, Gizmos, Collider2D, Canvas, CanvasGroup): plain, no rendering.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine;

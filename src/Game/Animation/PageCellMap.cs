@@ -1,5 +1,3 @@
-using UnityEngine;
-
 namespace MMORPG.Game.Animation
 {
     /// <summary>
