@@ -60,7 +60,7 @@ namespace MMORPG.Game
             }
         }
 
-        public Vector2 WorldMin => (Vector2)transform.position;
+        public Vector2 WorldMin => transform.position;
         public Vector2 WorldMax => (Vector2)transform.position + size;
 
         // ----- Inspector visual: magenta rectangle. -----
@@ -77,7 +77,7 @@ namespace MMORPG.Game
             Color full = new Color(1.0f, 0.2f, 1.0f, 1.0f);
 
             Gizmos.color = semi;
-            Gizmos.DrawCube((Vector3)(WorldMin + WorldMax) * 0.5f,
+            Gizmos.DrawCube((WorldMin + WorldMax) * 0.5f,
                             new Vector3(size.x, size.y, 0.01f));
             DrawBox(full, 1.5f);
         }
@@ -85,7 +85,7 @@ namespace MMORPG.Game
         private void DrawBox(Color color, float widthScale)
         {
             Gizmos.color = color;
-            Vector3 a = (Vector3)WorldMin;
+            Vector3 a = WorldMin;
             Vector3 b = a + new Vector3(size.x, 0, 0);
             Vector3 c = a + new Vector3(size.x, size.y, 0);
             Vector3 d = a + new Vector3(0, size.y, 0);

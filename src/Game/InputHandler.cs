@@ -51,7 +51,7 @@ namespace MMORPG.Game
             if (!mouse.leftButton.isPressed || overUI) return;
 
             var self = GameManager.Instance?.SelfEntity;
-            var charAnim = self != null ? self.GetComponent<MMORPG.Game.Animation.CharacterAnimator>() : null;
+            var charAnim = self != null ? self.GetComponent<CharacterAnimator>() : null;
             if (charAnim == null) return;
 
             if (charAnim.Downed) return;
@@ -133,7 +133,7 @@ namespace MMORPG.Game
 
             // Actions lock movement client-side too.
             var self2 = GameManager.Instance?.SelfEntity;
-            var charAnim2 = self2 != null ? self2.GetComponent<MMORPG.Game.Animation.CharacterAnimator>() : null;
+            var charAnim2 = self2 != null ? self2.GetComponent<CharacterAnimator>() : null;
             if (charAnim2 != null && charAnim2.IsInAction) move = Vector2.zero;
 
             byte buttons = 0;

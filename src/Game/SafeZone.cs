@@ -11,7 +11,7 @@ namespace MMORPG.Game
         [Tooltip("Tamanho da zona em tiles, relativa à transform.position (canto inferior-esquerdo).")]
         public Vector2 size = new Vector2(15f, 15f);
 
-        public Vector2 WorldMin => (Vector2)transform.position;
+        public Vector2 WorldMin => transform.position;
         public Vector2 WorldMax => (Vector2)transform.position + size;
 
         // Cheap registration list so per-frame queries don't need

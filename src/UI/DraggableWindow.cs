@@ -66,7 +66,7 @@ namespace MMORPG.UI
             Vector3 worldBL = _parent.TransformPoint(new Vector3(
                 anchor.x + pos.x - pivot.x * window.x,
                 anchor.y + pos.y - pivot.y * window.y, 0));
-            Vector2 localBL = (Vector2)_canvasRt.InverseTransformPoint(worldBL);
+            Vector2 localBL = _canvasRt.InverseTransformPoint(worldBL);
 
             const float margin = 60f;
             float minX = -canvas.x * 0.5f + margin - window.x;

@@ -174,7 +174,7 @@ namespace MMORPG.UI
                     view.icon.sprite = _slotSprite;
                     view.icon.color = new Color(1, 1, 1, 0f);
                 }
-                view.qty.text = filled && slot!.qty > 1 ? slot.qty.ToString() : "";
+                view.qty.text = filled && slot.qty > 1 ? slot.qty.ToString() : "";
             }
             UpdateGold();
         }

@@ -144,7 +144,7 @@ namespace MMORPG.UI
         public static Sprite IconOf(uint id)
         {
             var (col, row) = IconGridOf(id);
-            return MMORPG.Game.ItemIconLibrary.GetByGrid(col, row);
+            return ItemIconLibrary.GetByGrid(col, row);
         }
     }
 }

@@ -50,13 +50,13 @@ namespace MMORPG.Game.Animation
         /// </summary>
         public void TriggerAttack()
         {
-            if (UnityEngine.Time.time - _lastAttackTime > _comboResetTime)
+            if (Time.time - _lastAttackTime > _comboResetTime)
             {
                 _slashCombo = 0;
             }
             AnimationDef pick = _slashCombo == 0 ? PageCellMap.Slash1 : PageCellMap.Slash2;
             _slashCombo = (_slashCombo + 1) % 2;
-            _lastAttackTime = UnityEngine.Time.time;
+            _lastAttackTime = Time.time;
             _idleSince = 0f;
             Play(pick, CurrentDir, forceRestart: true);
         }
@@ -128,7 +128,7 @@ namespace MMORPG.Game.Animation
 
         private void PlayAttack(AnimationDef clip)
         {
-            _lastAttackTime = UnityEngine.Time.time;
+            _lastAttackTime = Time.time;
             _idleSince = 0f;
             Play(clip, CurrentDir, forceRestart: true);
         }
