@@ -308,8 +308,7 @@ namespace MMORPG.Game
             // Enemy attack: shooters (ids 2 and 6) shoot, the rest swing. Skipped during spawn freeze.
             if (snap.attacking == true && _animator != null && Kind == "Enemy" && !_spawnFrozen)
             {
-                uint spriteId = _spriteId;
-                if (spriteId == 2u || spriteId == 6u)
+                if (_spriteId == 2u || _spriteId == 6u)
                     _animator.TriggerShoot();
                 else
                     _animator.TriggerEnemySwing();

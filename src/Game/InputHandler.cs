@@ -132,9 +132,9 @@ namespace MMORPG.Game
             }
 
             // Actions lock movement client-side too.
-            var self2 = GameManager.Instance?.SelfEntity;
-            var charAnim2 = self2 != null ? self2.GetComponent<CharacterAnimator>() : null;
-            if (charAnim2 != null && charAnim2.IsInAction) move = Vector2.zero;
+            var self = GameManager.Instance?.SelfEntity;
+            var charAnim = self != null ? self.GetComponent<CharacterAnimator>() : null;
+            if (charAnim != null && charAnim.IsInAction) move = Vector2.zero;
 
             byte buttons = 0;
             // Skip attack buttons entirely if the pointer is over a UI element
@@ -146,8 +146,8 @@ namespace MMORPG.Game
             // Mirrors InputHandler.HandleAttackInput: gate the wire bitfield on
             // the same conditions so the local animation and the wire state
             // can't drift apart.
-            bool downedNow = charAnim2 != null && charAnim2.Downed;
-            bool inSafeNow = self2 != null && SafeZone.Contains(self2.transform.position);
+            bool downedNow = charAnim != null && charAnim.Downed;
+            bool inSafeNow = self != null && SafeZone.Contains(self.transform.position);
             if (mouse != null && !typing && !overUI)
             {
                 if (mouse.leftButton.isPressed && hasStamina && !downedNow && !inSafeNow) buttons |= 0b0000_0001;
@@ -160,7 +160,6 @@ namespace MMORPG.Game
 
             var newDir = ComputeMouseDir();
             if (newDir.sqrMagnitude > 0.01f) _facingDir = newDir;
-            var self = GameManager.Instance?.SelfEntity;
             Vector2 lookAt = (self != null ? (Vector2)self.transform.position : Vector2.zero) + _facingDir * 10f;
 
             await NetClient.Instance.SendInput(move, lookAt, buttons);

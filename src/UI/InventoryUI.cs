@@ -87,7 +87,6 @@ namespace MMORPG.UI
             if (_slotSprite == null) _slotSprite = MakeSquareSprite();
             for (int i = 0; i < SlotCount; i++)
             {
-                int idx = i;
                 int col = i % Columns;
                 int row = i / Columns;
 
@@ -134,7 +133,7 @@ namespace MMORPG.UI
                 qText.raycastTarget = false;
 
                 var view = slot.AddComponent<InventorySlotView>();
-                view.inventoryIndex = idx;
+                view.inventoryIndex = i;
                 view.bg = bg;
                 view.icon = icon;
                 view.qty = qText;

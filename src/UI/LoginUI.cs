@@ -78,10 +78,9 @@ namespace MMORPG.UI
         {
             var c = NetClient.Instance;
             if (c == null) return "127.0.0.1:9000";
-            bool wasWss = c.UseTls;
-            string proto = wasWss ? "wss://" : "";
+            string proto = c.UseTls ? "wss://" : "";
             // Sem prefixo a porta padrão é 9000: ws na 80 precisa mostrar a porta.
-            string portPart = wasWss && c.Port == 443 ? "" : $":{c.Port}";
+            string portPart = c.UseTls && c.Port == 443 ? "" : $":{c.Port}";
             return proto + c.Host + portPart + c.Path;
         }
 

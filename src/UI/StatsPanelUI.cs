@@ -263,7 +263,7 @@ namespace MMORPG.UI
         private static int ProficiencyLevel(ulong xp)
         {
             int lvl = 1;
-            ulong nextThreshold = 50UL * 1UL;
+            ulong nextThreshold = 50UL;
             ulong remaining = xp;
             while (remaining >= nextThreshold)
             {
@@ -506,8 +506,7 @@ namespace MMORPG.UI
             plusText.alignment = TextAlignmentOptions.Center;
             plusText.color = Color.white;
             plusText.raycastTarget = false;
-            int captured = index;
-            plusObj.GetComponent<Button>().onClick.AddListener(() => RequestAlloc(captured));
+            plusObj.GetComponent<Button>().onClick.AddListener(() => RequestAlloc(index));
 
             return new StatRow
             {
