@@ -198,7 +198,7 @@ namespace MMORPG.Game
                     if (_projFrames != null && _projFrames.Length > 0)
                     {
                         _body.sprite = _projFrames[0];
-                        _body.transform.localScale = new Vector3(1f, 1f, 1f);
+                        _body.transform.localScale = Vector3.one;
                     }
                     else
                     {

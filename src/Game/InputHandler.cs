@@ -136,7 +136,7 @@ namespace MMORPG.Game
             var charAnim = self != null ? self.GetComponent<CharacterAnimator>() : null;
             if (charAnim != null && charAnim.IsInAction) move = Vector2.zero;
 
-            byte buttons = 0;
+            uint buttons = 0;
             // Skip attack buttons entirely if the pointer is over a UI element
             // (inventory, vault, buttons) so dragging an item doesn't also swing
             // the weapon. Movement (WASD) is still honored.
@@ -150,12 +150,12 @@ namespace MMORPG.Game
             bool inSafeNow = self != null && SafeZone.Contains(self.transform.position);
             if (mouse != null && !typing && !overUI)
             {
-                if (mouse.leftButton.isPressed && hasStamina && !downedNow && !inSafeNow) buttons |= 0b0000_0001;
-                if (mouse.rightButton.isPressed && !downedNow && !inSafeNow) buttons |= 0b0000_0010;
+                if (mouse.leftButton.isPressed && hasStamina && !downedNow && !inSafeNow) buttons |= Buttons.Primary;
+                if (mouse.rightButton.isPressed && !downedNow && !inSafeNow) buttons |= Buttons.Secondary;
             }
             if (kb != null && !typing)
             {
-                if (kb.spaceKey.isPressed || kb.leftShiftKey.isPressed) buttons |= 0b0000_1000;
+                if (kb.spaceKey.isPressed || kb.leftShiftKey.isPressed) buttons |= Buttons.Dash;
             }
 
             var newDir = ComputeMouseDir();

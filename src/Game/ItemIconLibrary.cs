@@ -51,7 +51,7 @@ namespace MMORPG.Game
         {
             int px = col * CellSize;
             int py = sheet.height - (rowFromTop + 1) * CellSize;
-            var rect = new Rect(px, py, PPU, PPU);
+            var rect = new Rect(px, py, CellSize, CellSize);
             return Sprite.Create(sheet, rect, new Vector2(0.5f, 0.5f), PPU, 0, SpriteMeshType.FullRect, Vector4.zero);
         }
     }

@@ -82,7 +82,7 @@ namespace MMORPG.Game.Animation
         {
             if (page.StartsWith("pBOW"))
                 return dir != Dir.N ? OrderWeaponFront : OrderWeaponBehind;
-            bool combatSwingish = current != null && current.Priority >= 80;
+            bool combatSwingish = current != null && current.Priority >= PageCellMap.PrioAttack;
             if (combatSwingish)
                 return dir == Dir.E || dir == Dir.W ? OrderWeaponFront : OrderWeaponBehind;
             return OrderWeaponBehind;
