@@ -60,12 +60,12 @@ namespace MMORPG.Game
             fr.sortingLayerName = "Background";
             fr.sortingOrder = 100;
 
-            var e = size.x * 0.5f;
-            var t = size.y * 0.5f;
-            BuildBorderEdge(_visualRoot.transform, "T", new Vector3(0, t, 0), new Vector3(size.x, 0.15f, 1));
-            BuildBorderEdge(_visualRoot.transform, "B", new Vector3(0,-t, 0), new Vector3(size.x, 0.15f, 1));
-            BuildBorderEdge(_visualRoot.transform, "L", new Vector3(-e,0, 0), new Vector3(0.15f, size.y, 1));
-            BuildBorderEdge(_visualRoot.transform, "R", new Vector3(e, 0, 0), new Vector3(0.15f, size.y, 1));
+            var halfW = size.x * 0.5f;
+            var halfH = size.y * 0.5f;
+            BuildBorderEdge(_visualRoot.transform, "T", new Vector3(0, halfH, 0), new Vector3(size.x, 0.15f, 1));
+            BuildBorderEdge(_visualRoot.transform, "B", new Vector3(0, -halfH, 0), new Vector3(size.x, 0.15f, 1));
+            BuildBorderEdge(_visualRoot.transform, "L", new Vector3(-halfW, 0, 0), new Vector3(0.15f, size.y, 1));
+            BuildBorderEdge(_visualRoot.transform, "R", new Vector3(halfW, 0, 0), new Vector3(0.15f, size.y, 1));
         }
 
         private void BuildBorderEdge(Transform parent, string name, Vector3 localPos, Vector3 scale)

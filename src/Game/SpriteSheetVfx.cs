@@ -97,9 +97,9 @@ namespace MMORPG.Game
 
         private static Sprite[] GetFrames(Config cfg)
         {
-            if (_cache.TryGetValue(cfg, out var arr))
+            if (_cache.TryGetValue(cfg, out var cached))
             {
-                return arr;
+                return cached;
             }
             var tex = Resources.Load<Texture2D>(cfg.SheetPath);
             if (tex == null)
@@ -108,17 +108,17 @@ namespace MMORPG.Game
                 _cache[cfg] = null;
                 return null;
             }
-            var arr2 = new Sprite[cfg.FrameCount];
+            var frames = new Sprite[cfg.FrameCount];
             for (int i = 0; i < cfg.FrameCount; i++)
             {
-                arr2[i] = Sprite.Create(
+                frames[i] = Sprite.Create(
                     tex,
                     new Rect(i * cfg.FrameW, 0, cfg.FrameW, cfg.FrameH),
                     cfg.Pivot,
                     cfg.PPU);
             }
-            _cache[cfg] = arr2;
-            return arr2;
+            _cache[cfg] = frames;
+            return frames;
         }
     }
 }

@@ -81,17 +81,17 @@ namespace MMORPG.Game
                 return fullSurroundOverride;
             }
 
-            Sprite illDefined = null;
+            Sprite match = null;
             foreach (var e in entries)
             {
                 if (e.corners == null || e.corners.Length < 4) continue;
                 if (e.corners[0] == ne && e.corners[1] == se && e.corners[2] == sw && e.corners[3] == nw
-                    && illDefined == null)
+                    && match == null)
                 {
-                    illDefined = e.sprite;
+                    match = e.sprite;
                 }
             }
-            if (illDefined != null) return illDefined;
+            if (match != null) return match;
             return defaultSprite;
         }
 

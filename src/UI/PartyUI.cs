@@ -17,9 +17,9 @@ namespace MMORPG.UI
         public static PartyUI Instance { get; private set; }
 
         // Membros SEMPRE GARANTIDOS via server snapshots.
-        private static readonly HashSet<string> _membersStatic = new();
-        public static IReadOnlyCollection<string> Members => _membersStatic;
-        public static bool IsMember(string name) => !string.IsNullOrEmpty(name) && _membersStatic.Contains(name);
+        private static readonly HashSet<string> _members = new();
+        public static IReadOnlyCollection<string> Members => _members;
+        public static bool IsMember(string name) => !string.IsNullOrEmpty(name) && _members.Contains(name);
 
         private RectTransform _listPanel;
         private Transform _listContent;
@@ -70,8 +70,8 @@ namespace MMORPG.UI
                     ChatUI.AppendSystem($"Convite de party de {_pendingInviter} (ESC para recusar).");
                     break;
                 case "PartyUpdate":
-                    _membersStatic.Clear();
-                    if (msg.members != null) foreach (var m in msg.members) _membersStatic.Add(m);
+                    _members.Clear();
+                    if (msg.members != null) foreach (var m in msg.members) _members.Add(m);
                     RefreshList();
                     break;
             }
@@ -89,11 +89,11 @@ namespace MMORPG.UI
             for (int i = _listContent.childCount - 1; i >= 0; i--)
                 Destroy(_listContent.GetChild(i).gameObject);
 
-            if (_membersStatic.Count == 0) { HideList(); return; }
+            if (_members.Count == 0) { HideList(); return; }
 
-            if (_headerText != null) _headerText.text = $"Party ({_membersStatic.Count})";
+            if (_headerText != null) _headerText.text = $"Party ({_members.Count})";
 
-            foreach (var name in _membersStatic)
+            foreach (var name in _members)
             {
                 var item = new GameObject("Member_" + name, typeof(RectTransform));
                 item.transform.SetParent(_listContent, false);

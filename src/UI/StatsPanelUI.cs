@@ -419,15 +419,15 @@ namespace MMORPG.UI
 
         private void BuildStatsGrid(Transform parent)
         {
-            var startHdr = new GameObject("StatsHeader", typeof(RectTransform));
-            startHdr.transform.SetParent(parent, false);
-            var hdrRT = startHdr.GetComponent<RectTransform>();
+            var hdrObj = new GameObject("StatsHeader", typeof(RectTransform));
+            hdrObj.transform.SetParent(parent, false);
+            var hdrRT = hdrObj.GetComponent<RectTransform>();
             hdrRT.anchorMin = new Vector2(0, 1);
             hdrRT.anchorMax = new Vector2(1, 1);
             hdrRT.pivot = new Vector2(0, 1);
             hdrRT.anchoredPosition = new Vector2(16, -62);
             hdrRT.sizeDelta = new Vector2(-20, 18);
-            var hdr = startHdr.AddComponent<TextMeshProUGUI>();
+            var hdr = hdrObj.AddComponent<TextMeshProUGUI>();
             hdr.text = "Atributos";
             hdr.fontSize = 13;
             hdr.fontStyle = FontStyles.Bold;
